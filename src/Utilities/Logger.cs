@@ -24,10 +24,13 @@ namespace Utilities
         public static void OpenLogPath()
         {
             InitialiseFilePathName();
-            var processStartInfo = new ProcessStartInfo(Path.GetDirectoryName(_logFilePathName))
-            {
-                UseShellExecute = true
-            };
+            string logPath = Path.GetDirectoryName(_logFilePathName);
+            // Mono's shell execute does not hand a folder on to the desktop's opener, so on Unix
+            // the opener is started by name.
+            var processStartInfo = Environment.OSVersion.Platform == PlatformID.Unix
+                ? new ProcessStartInfo("xdg-open", "\"" + logPath + "\"")
+                : new ProcessStartInfo(logPath);
+            processStartInfo.UseShellExecute = true;
             Process.Start(processStartInfo);
         }
 
