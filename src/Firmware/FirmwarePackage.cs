@@ -41,9 +41,8 @@ namespace Firmware
                         Logger.AddLine("Failed - Firmware config file invalid!");
                     }
 
-                    // The cs.ini result only feeds in when it is already valid, so a missing or
-                    // invalid cs.ini never fails the package.
-                    if (_checkConfigIni.FileValid)
+                    // A missing cs.ini is allowed; one that is present must be valid.
+                    if (_checkConfigIni.FilePresent)
                     {
                         _packageOK &= _checkConfigIni.FileValid;
                         if (!_packageOK)

@@ -32,6 +32,14 @@ namespace CircleReaderUpdateTool.Tests
         }
 
         [Test]
+        public void FirmwarePackage_WithMalformedCheckConfigIsInvalid()
+        {
+            string path = Fixtures.AddPackage("bad cs", "CIR315_V0102_a.hex", Fixtures.Hex0102, PathIni, "cmd#FF 00 52 00 00#9000\ncmd#FF 00 52 00 00\n");
+
+            Assert.IsFalse(new FirmwarePackage(path).PackageOK);
+        }
+
+        [Test]
         public void ConfigIni_ReadsReaderNameAndCommands()
         {
             string path = Fixtures.AddPackage("p", "CIR315_V0102_a.hex", Fixtures.Hex0102,
