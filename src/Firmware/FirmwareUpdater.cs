@@ -269,9 +269,10 @@ namespace Firmware
 
             UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 0);
 
-            // If the mode switch fails, allOk stays true and a connect is still attempted. That
-            // covers a reader that is already reachable.
-            if (ChangeReaderModeToDFU())
+            // A failed mode switch has reported its error and stops the update here.
+            allOk = ChangeReaderModeToDFU();
+
+            if (allOk)
             {
                 UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 10);
 

@@ -111,5 +111,15 @@ namespace CircleReaderUpdateTool.Tests
                                   + ErrorCode.ReaderConfigurationInvalidResponse, Output());
             Assert.IsTrue(Fixtures.Get<Button>(_form, "buttonRefresh").Enabled);
         }
+
+        [Test]
+        public void Update_StopsWhenTheReaderRejectsTheSwitchToDFUMode()
+        {
+            var recorder = Update("Rej CIR315 PICC 0|Rej CIR315 DFU 0|CIR315_0101|SN3||noescape", PathIni.Replace("Upd", "Rej"), null);
+
+            Assert.IsTrue(recorder.Has(FirmwareUpdateStep.FWUpdateReaderDFUMode, 100, ErrorCode.SmartCardReaderHasProblem));
+            Assert.IsFalse(recorder.Has(FirmwareUpdateStep.FWUpdateReaderDFUMode, 100, ErrorCode.NoError));
+            Assert.IsFalse(recorder.Events.Any(e => e.Item1 == FirmwareUpdateStep.FWUpdateAuthenticate));
+        }
     }
 }
