@@ -371,7 +371,7 @@ namespace CircleReaderUpdateTool
                     {
                         status = ReaderStatus.StatusCIR415TooOld;
                     }
-                    else if (ReaderHasNewerFirmware(name, firmware))
+                    else if (ReaderHasNewerFirmware(smartCardReader.ReaderModelName, firmware))
                     {
                         status = ReaderStatus.StatusNewerFirmwareAvailable;
                     }
@@ -436,8 +436,7 @@ namespace CircleReaderUpdateTool
                 if (_smartCardHandler.ReaderSelected)
                 {
                     var smartCardReader = _smartCardHandler.SelectedReader;
-                    // Package matching uses the model name, while RefreshReaderInformation checks
-                    // for newer firmware by the full reader name.
+                    // Package matching uses the model name, as RefreshReaderInformation does.
                     readerName          = smartCardReader.ReaderModelName;
                     firmwareVersion     = smartCardReader.FirmwareVersion;
                     // Readers with a problem or an old CIR415 get no packages, which leaves Update

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Firmware;
 using NUnit.Framework;
-using PCSC;
 using Utilities;
 
 namespace CircleReaderUpdateTool.Tests
@@ -57,10 +56,7 @@ namespace CircleReaderUpdateTool.Tests
             Fixtures.UseReaders(reader);
             _form = new CircleReaderUpdateToolForm();
             Assert.AreNotEqual(IntPtr.Zero, _form.Handle);
-            var smartCardHandler = Fixtures.Get<SmartCardHandler>(_form, "_smartCardHandler");
-            var readers = new List<string>();
-            smartCardHandler.GetReaderList(ref readers);
-            smartCardHandler.SetSelectedReader(readers.Single());
+            Fixtures.SelectOnlyReader(_form);
 
             var recorder = new Recorder();
             var updater = Fixtures.Get<FirmwareUpdater>(_form, "_firmwareUpdater");

@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using PCSC;
 using Utilities;
 
 namespace CircleReaderUpdateTool.Tests
@@ -64,6 +67,18 @@ namespace CircleReaderUpdateTool.Tests
             string path = Path.Combine(Path.GetTempPath(), "readers-" + Guid.NewGuid() + ".txt");
             File.WriteAllLines(path, lines);
             Environment.SetEnvironmentVariable("WINSCARD_STUB_READERS", path);
+        }
+
+        /// <summary>
+        /// Selects the one listed reader in the window's smart-card handler, without the newer
+        /// firmware prompt that the reader list shows.
+        /// </summary>
+        public static void SelectOnlyReader(CircleReaderUpdateToolForm form)
+        {
+            var smartCardHandler = Get<SmartCardHandler>(form, "_smartCardHandler");
+            var readers = new List<string>();
+            smartCardHandler.GetReaderList(ref readers);
+            smartCardHandler.SetSelectedReader(readers.Single());
         }
 
         public static T Get<T>(object target, string field)

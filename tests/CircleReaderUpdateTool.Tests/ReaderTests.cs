@@ -127,6 +127,20 @@ namespace CircleReaderUpdateTool.Tests
             }
         }
 
+        [Test]
+        public void ReaderInformation_ShowsNewerFirmwareAvailable()
+        {
+            Fixtures.AddPackage("newer", "CIR315_V0102_a.hex", Fixtures.Hex0102, "rdn#New CIR315 PICC\ncmd#FF00510001#9000\n");
+            Fixtures.UseReaders("New CIR315 PICC 0|New CIR315 DFU 0|CIR315_0101|S1||");
+            OpenForm();
+            Fixtures.SelectOnlyReader(_form);
+
+            Fixtures.Call(_form, "RefreshReaderInformation");
+
+            Assert.AreEqual(LanguageHelper.GetString("NewerFirmwareAvailable"), Text("valueReaderStatus"));
+            Assert.AreEqual(Properties.Resources.information_icon.GetPixel(8, 8), StatusIconColour());
+        }
+
         [TestCase("X CIR315 PICC 0", "", "X CIR315", false, false)]
         [TestCase("X CIR315 ICC 12", "", "X CIR315", false, false)]
         [TestCase("X CIR415 DFU 0", "", "CIR415", true, true)]
