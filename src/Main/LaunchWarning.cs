@@ -20,6 +20,11 @@ namespace Main
 
         private void linkLabelDisclaimer_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
+            MessageBox.Show(this,
+                            Utilities.LanguageHelper.GetString("Disclaimer"),
+                            Utilities.Helper.GetApplicationTitle(),
+                            MessageBoxButtons.OK,
+                            MessageBoxIcon.Warning);
         }
     }
 }
