@@ -20,6 +20,6 @@ test: all
 run: all
 	mkdir -p $(BIN)/Firmware
 	cp -r stubs/Firmware/. $(BIN)/Firmware/
-	$(STUB) xvfb-run -a mono $(BIN)/CircleReaderUpdateTool.exe
+	$(STUB) xvfb-run -a -s "-ac -screen 0 1024x768x24" mono $(BIN)/CircleReaderUpdateTool.exe
 
 .PHONY: all test run
