@@ -6,7 +6,8 @@ namespace Firmware
 
     /// <summary>
     /// One package folder holds exactly one .hex file, "path.ini" and optionally "cs.ini". It is
-    /// usable only if the hex file and "path.ini" parse and a reader name and version are found.
+    /// usable only if the hex file, "path.ini" and any "cs.ini" parse and a reader name and version
+    /// are found.
     /// </summary>
     class FirmwarePackage
     {
