@@ -11,8 +11,8 @@ namespace Utilities
 
         #region Static public methods
         /// <summary>
-        /// Returns null for null or odd-length input. Each pair of characters becomes one byte, so
-        /// "0A1B" gives {0x0A, 0x1B}. Non-hex characters make Convert.ToByte throw.
+        /// Returns null for null, odd-length or non-hex input. Each pair of characters becomes one
+        /// byte, so "0A1B" gives {0x0A, 0x1B}.
         /// </summary>
         public static byte[] HexStringToByteArray(string hexString)
         {
@@ -20,7 +20,7 @@ namespace Utilities
 
             if (hexString != null)
             {
-                if (hexString.Length % 2 == 0)
+                if (hexString.Length % 2 == 0 && Regex.IsMatch(hexString, @"^[0-9a-fA-F]*$"))
                 {
                     hexArray = new byte[hexString.Length / 2];
                     for (int i = 0; i < hexArray.Length; ++i)

@@ -25,6 +25,8 @@ namespace CircleReaderUpdateTool.Tests
             Fixtures.AddPackage("no path.ini", "CIR315_V0104_a.hex", Fixtures.Hex0102, null);
             Fixtures.AddPackage("odd record", "CIR315_V0105_a.hex", new[] { Fixtures.Hex0102[0], ":0A1" }, PathIni);
             Fixtures.AddPackage("bad cmd", "CIR315_V0106_a.hex", Fixtures.Hex0102, "rdn#Test CIR315 PICC\ncmd#FF 00 5#9000\n");
+            Fixtures.AddPackage("non-hex record", "CIR315_V0107_a.hex", new[] { Fixtures.Hex0102[0], ":0G" }, PathIni);
+            Fixtures.AddPackage("non-hex cmd", "CIR315_V0108_a.hex", Fixtures.Hex0102, "rdn#Test CIR315 PICC\ncmd#FF 0Z 00#9000\n");
 
             var names = new FirmwarePackages().GetAllFirmwarePackages.Select(package => package.PackageName);
 
