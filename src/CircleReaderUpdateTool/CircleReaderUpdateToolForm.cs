@@ -259,6 +259,7 @@ namespace CircleReaderUpdateTool
                 if (alwaysRefresh)
                 {
                     _smartCardHandler.SetSelectedReader(readerName);
+                    _originalSelectedReader = readerName;
                 }
                 else
                 {

@@ -67,6 +67,14 @@ namespace CircleReaderUpdateTool.Tests
             Assert.AreEqual(0, Fixtures.Get<ComboBox>(_form, "comboReaders").SelectedIndex);
             Assert.AreEqual("List CIR315 PICC 0", Text("valueReaderConnected"));
 
+            var comboReaders = Fixtures.Get<ComboBox>(_form, "comboReaders");
+            comboReaders.SelectedIndex = 1;
+            Fixtures.Call(_form, "RefreshReaders");
+            comboReaders.SelectedIndex = 1;
+
+            Assert.AreEqual("List USBNFC4 0", Text("valueReaderConnected"));
+            Assert.AreEqual("USBNFC4_0100", Text("valueFirmwareVersion"));
+
             Fixtures.UseReaders("Other Reader 0|||S0||");
             Fixtures.Call(_form, "RefreshReaders");
 
