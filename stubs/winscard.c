@@ -8,10 +8,12 @@
  * The readers come from the text file named by WINSCARD_STUB_READERS, read again at each listing,
  * one reader a line:
  *     app-mode name|DFU-mode name|firmware version|serial number|CIR415 boot loader version|flags
- * with the flags "noescape" (every escape command fails) and "vanish" (after a mode switch the
- * reader is listed under neither name). Each reader answers the escape commands of the firmware
- * update (mode switches, AES authentication, upload, verify) from the calls it gets; its mode,
- * uploaded lines and new firmware version are kept in memory for the life of the process.
+ * with the flags "noescape" (every escape command fails), "vanish" (after a mode switch the
+ * reader is listed under neither name) and "dfu" (until its first mode switch the reader is in DFU
+ * mode, as one left there by an interrupted update). Each reader answers the escape commands of
+ * the firmware update (mode switches, AES authentication, upload, verify) from the calls it gets;
+ * its mode, uploaded lines and new firmware version are kept in memory for the life of the
+ * process.
  */
 #include <stdint.h>
 #include <stdio.h>
@@ -121,6 +123,8 @@ static void load_readers(void)
         strcpy(r->boot_loader, fields[4]);
         r->no_escape = strstr(fields[5], "noescape") != NULL;
         r->vanish = strstr(fields[5], "vanish") != NULL;
+        if (!r->switched)
+            r->in_dfu = strstr(fields[5], "dfu") != NULL;
         r->present = 1;
     }
     fclose(file);

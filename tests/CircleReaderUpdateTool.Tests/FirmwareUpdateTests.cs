@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Firmware;
 using NUnit.Framework;
+using PCSC;
 using Utilities;
 
 namespace CircleReaderUpdateTool.Tests
@@ -38,6 +39,10 @@ namespace CircleReaderUpdateTool.Tests
         }
 
         CircleReaderUpdateToolForm _form;
+        /// <summary>
+        /// The reader as it was selected for the update.
+        /// </summary>
+        SmartCardReader _reader;
 
         [TearDown]
         public void TearDown()
@@ -57,6 +62,7 @@ namespace CircleReaderUpdateTool.Tests
             _form = new CircleReaderUpdateToolForm();
             Assert.AreNotEqual(IntPtr.Zero, _form.Handle);
             Fixtures.SelectOnlyReader(_form);
+            _reader = Fixtures.Get<SmartCardHandler>(_form, "_smartCardHandler").SelectedReader;
 
             var recorder = new Recorder();
             var updater = Fixtures.Get<FirmwareUpdater>(_form, "_firmwareUpdater");
@@ -92,6 +98,22 @@ namespace CircleReaderUpdateTool.Tests
             StringAssert.Contains(LanguageHelper.GetString("FWUpdateCompleted"), Output());
             string log = new DirectoryInfo(Helper.GetApplicationPath("Logs")).GetFiles().OrderBy(f => f.LastWriteTime).Last().FullName;
             StringAssert.Contains(LanguageHelper.GetString("FWUpdateCompleted"), File.ReadAllText(log));
+            Assert.AreEqual("CIR315_0102", Fixtures.Get<Label>(_form, "valueFirmwareVersion").Text);
+        }
+
+        [Test]
+        public void Update_OfAReaderLeftInDFUModeSkipsTheSwitchAndShowsItInAppMode()
+        {
+            // A switch to DFU mode sent to a reader already in DFU mode gets an error answer.
+            var recorder = Update("Dfu CIR315 PICC 0|Dfu CIR315 DFU 0|CIR315_0101|SN4||dfu", PathIni.Replace("Upd", "Dfu"), "cmd#FF 00 52 00 00#9000\n");
+
+            Assert.AreEqual("Dfu CIR315 DFU 0", _reader.ReaderName);
+            Assert.IsTrue(recorder.Events.All(e => e.Item3 == ErrorCode.NoError));
+            for (var step = FirmwareUpdateStep.FWUpdateInitialise; step <= FirmwareUpdateStep.FWUpdateCheckConfigReader; ++step)
+            {
+                Assert.IsTrue(recorder.Has(step, 100, ErrorCode.NoError), step.ToString());
+            }
+            Assert.AreEqual("Dfu CIR315 PICC 0", Fixtures.Get<Label>(_form, "valueReaderConnected").Text);
             Assert.AreEqual("CIR315_0102", Fixtures.Get<Label>(_form, "valueFirmwareVersion").Text);
         }
 
