@@ -20,7 +20,7 @@ namespace Utilities
 
             if (hexString != null)
             {
-                if (hexString.Length % 2 == 0 && Regex.IsMatch(hexString, @"^[0-9a-fA-F]*$"))
+                if (hexString.Length % 2 == 0 && (hexString.Length == 0 || IsValidHexString(hexString)))
                 {
                     hexArray = new byte[hexString.Length / 2];
                     for (int i = 0; i < hexArray.Length; ++i)
