@@ -162,7 +162,7 @@ namespace Firmware
 
             int iStart = firmwareHexFileName.IndexOf("CIR");
             int iEnd = firmwareHexFileName.IndexOf("_", iStart + 1);
-            while ((iEnd >= 0) && Char.IsLetter(firmwareHexFileName, iEnd - 1))
+            while ((iEnd > 0) && Char.IsLetter(firmwareHexFileName, iEnd - 1))
             {
                 iEnd--;
             }
@@ -176,7 +176,8 @@ namespace Firmware
 
         /// <summary>
         /// Takes the text between "_V" and the next underscore. "CIR315A_V0102_x.hex" gives "0102".
-        /// With no underscore after it the version is empty and the package is rejected.
+        /// Without "_V", or with no underscore after it, the version is empty and the package is
+        /// rejected.
         /// </summary>
         private string GetFirmwareVersion(string firmwareHexFileName)
         {
@@ -188,7 +189,7 @@ namespace Firmware
                 iStart = iStart + 2;
             }
             int iEnd = firmwareHexFileName.IndexOf("_", iStart + 1);
-            if (iEnd > iStart)
+            if (iStart > -1 && iEnd > iStart)
             {
                 firmwareVerions = firmwareHexFileName.Substring(iStart, iEnd - iStart);
             }

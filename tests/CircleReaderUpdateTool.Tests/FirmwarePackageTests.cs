@@ -27,10 +27,12 @@ namespace CircleReaderUpdateTool.Tests
             Fixtures.AddPackage("bad cmd", "CIR315_V0106_a.hex", Fixtures.Hex0102, "rdn#Test CIR315 PICC\ncmd#FF 00 5#9000\n");
             Fixtures.AddPackage("non-hex record", "CIR315_V0107_a.hex", new[] { Fixtures.Hex0102[0], ":0G" }, PathIni);
             Fixtures.AddPackage("non-hex cmd", "CIR315_V0108_a.hex", Fixtures.Hex0102, "rdn#Test CIR315 PICC\ncmd#FF 0Z 00#9000\n");
+            Fixtures.AddPackage("no version marker", "CIR315_0109_a.hex", Fixtures.Hex0102, PathIni);
+            Fixtures.AddPackage("no model", "Stub_V0110_a.hex", Fixtures.Hex0102, PathIni);
 
             var names = new FirmwarePackages().GetAllFirmwarePackages.Select(package => package.PackageName);
 
-            CollectionAssert.AreEqual(new[] { "Test CIR315_FW0102" }, names);
+            CollectionAssert.AreEquivalent(new[] { "Test CIR315_FW0102", "Test CIR315_FW0110" }, names);
         }
 
         [Test]
