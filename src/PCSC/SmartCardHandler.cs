@@ -290,22 +290,22 @@ namespace PCSC
         //
         private SmartCardReader GetReaderInformation(string readerName)
         {
-            // Returns null when the firmware read fails. The serial number and boot loader reads
-            // are best effort and leave empty strings on failure.
+            // Returns null when the connect or the firmware read fails. The serial number and boot
+            // loader reads are best effort and leave empty strings on failure.
             SmartCardReader reader = null;
 
             string firmwareVersion = "";
             string serialNumber = "";
             string cir415BootLoaderVersion = "";
-            bool hasProblem = false;
+            // Stays set when the connect fails.
+            bool hasProblem = true;
 
             // Connect to the Smart Card in direct mode
             if (Connect(readerName, WinSCardDefines.SCARD_SHARE_DIRECT))
             {
                 // Get info added in CIR509
                 firmwareVersion = GetFirmwareVersion(readerName);
-                // Only the firmware read is checked. If the connect fails, hasProblem stays false
-                // and a reader with empty fields is returned.
+                // Only the firmware read is checked.
                 hasProblem = !LastErrorSuccess;
 
                 // Get info added in CIR511

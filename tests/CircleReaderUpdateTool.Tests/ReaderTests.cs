@@ -108,6 +108,12 @@ namespace CircleReaderUpdateTool.Tests
 
             Assert.AreEqual("-", Text("valueFirmwareVersion"));
             Assert.AreEqual("-", Text("valueSerialNumber"));
+
+            // The first reader is unplugged after the listing, so the connect to it fails.
+            Fixtures.UseReaders("Mute CIR315 PICC 0|Mute CIR315 DFU 0|CIR315_0101|SN43||noescape");
+            comboReaders.SelectedIndex = 0;
+
+            Assert.AreEqual(LanguageHelper.GetString("CouldNotGetReaderDetails"), Text("valueReaderStatus"));
         }
 
         [Test]
