@@ -304,6 +304,8 @@ namespace CircleReaderUpdateTool
                         // The placeholder is selected while _refreshingReaders is still true, so
                         // it never reaches SelectReader as a reader name.
                         ControlHelper.SelectedIndex(comboReaders, 0);
+                        _smartCardHandler.ClearSelectedReader();
+                        RefreshSelectedReader();
                     }
                     else
                     {
@@ -322,6 +324,8 @@ namespace CircleReaderUpdateTool
                 {
                     ControlHelper.AddItem(comboReaders, LanguageHelper.GetString("NoReadersConnected"));
                     ControlHelper.SelectedIndex(comboReaders, 0);
+                    _smartCardHandler.ClearSelectedReader();
+                    RefreshSelectedReader();
                 }    
                 // Also clears the flag for the no-reader and failed-list branches.
                 _refreshingReaders = false;

@@ -146,6 +146,11 @@ namespace PCSC
             get { return _selectedReader; }
         }
 
+        public void ClearSelectedReader()
+        {
+            _selectedReader = null;
+        }
+
         public bool SetSelectedReader(string readerName)
         {
             // Here for compatibility with existing calls.

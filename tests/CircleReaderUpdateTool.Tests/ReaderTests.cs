@@ -79,6 +79,8 @@ namespace CircleReaderUpdateTool.Tests
             Fixtures.Call(_form, "RefreshReaders");
 
             CollectionAssert.AreEqual(new[] { LanguageHelper.GetString("NoReadersConnected") }, Items("comboReaders"));
+            Assert.AreEqual("", Text("valueReaderConnected"));
+            Assert.AreEqual(LanguageHelper.GetString("NoReaderSelected"), Text("valueReaderStatus"));
         }
 
         [Test]
