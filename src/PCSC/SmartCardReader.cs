@@ -160,7 +160,7 @@ namespace PCSC
             int endCharIndex = ReaderName.Length;
 
             // Remove any trailing numbers from the end
-            while ((endCharIndex >= 0) && (Char.IsDigit(ReaderName[(endCharIndex - 1)])))
+            while ((endCharIndex > 0) && (Char.IsDigit(ReaderName[(endCharIndex - 1)])))
             {
                 endCharIndex--;
             }
