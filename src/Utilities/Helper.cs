@@ -220,12 +220,13 @@ namespace Utilities
                     arguments = "-silent -nolog";
                 }
 
-                var process = Process.Start(appFullPath, arguments);
-
-                // On a timeout the helper keeps running and is not killed.
-                if (process != null && process.WaitForExit(4000))
+                using (var process = Process.Start(appFullPath, arguments))
                 {
-                    exitCode = process.ExitCode;
+                    // On a timeout the helper keeps running and is not killed.
+                    if (process != null && process.WaitForExit(4000))
+                    {
+                        exitCode = process.ExitCode;
+                    }
                 }
             }
 
