@@ -198,10 +198,16 @@ namespace PCSC
         //
         public bool ConnectToSelectedReader()
         {
+            ClearLastError();
+
             if (ReaderSelected)
             {
                 // Connect using direct share mode
                 Connect(_selectedReader.ReaderName, WinSCardDefines.SCARD_SHARE_DIRECT);
+            }
+            else
+            {
+                SetLastError(ErrorCode.SmartCardReaderNotFound);
             }
 
             return LastErrorSuccess;
