@@ -534,15 +534,15 @@ namespace CircleReaderUpdateTool
                     var packageName = ControlHelper.GetSelectedItemString(comboFirmware);
                     // The selected item is always a package name here, because Update is disabled
                     // while the placeholder is shown.
-                    FirmwarePackage FirmwarePackage = _firmwarePackages.GetFirmwarePackage(packageName);
+                    FirmwarePackage firmwarePackage = _firmwarePackages.GetFirmwarePackage(packageName);
 
                     // Clears the output and writes the reader details before the updater starts
                     // reporting progress.
-                    OutputReaderInformation(_smartCardHandler.SelectedReader, FirmwarePackage.PackageName);
+                    OutputReaderInformation(_smartCardHandler.SelectedReader, firmwarePackage.PackageName);
 
                     // Progress comes back through OnFirmwareUpdateProgressChanged, which disables
                     // the controls at FWUpdateStart and re-enables them at FWUpdateCompleted.
-                    _firmwareUpdater.UpdateFirmware(FirmwarePackage);
+                    _firmwareUpdater.UpdateFirmware(firmwarePackage);
                 }
             }
         }

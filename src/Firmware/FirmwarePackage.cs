@@ -181,7 +181,7 @@ namespace Firmware
         /// </summary>
         private string GetFirmwareVersion(string firmwareHexFileName)
         {
-            string firmwareVerions = string.Empty;
+            string firmwareVersion = string.Empty;
 
             int iStart = firmwareHexFileName.IndexOf("_V");
             if (iStart > -1)
@@ -191,9 +191,9 @@ namespace Firmware
             int iEnd = firmwareHexFileName.IndexOf("_", iStart + 1);
             if (iStart > -1 && iEnd > iStart)
             {
-                firmwareVerions = firmwareHexFileName.Substring(iStart, iEnd - iStart);
+                firmwareVersion = firmwareHexFileName.Substring(iStart, iEnd - iStart);
             }
-            return firmwareVerions;
+            return firmwareVersion;
         }
     }
 }

@@ -318,7 +318,7 @@ namespace Firmware
 
             UpdateProgress(FirmwareUpdateStep.FWUpdateReaderDFUMode, 10);
 
-            if (!IsReaderinDFUMode())
+            if (!IsReaderInDFUMode())
             {
                 // The DFU command has to be sent over a connection to the reader while it is still
                 // in app mode.
@@ -348,14 +348,14 @@ namespace Firmware
 
         /*
         ===============================================================================
-         Function: IsReaderinDFUMode
+         Function: IsReaderInDFUMode
         ===============================================================================
         */
         /// <summary>
         /// check if the selected reader is in DFU mode
         /// returns true if a reader is selected and it is in DFU mode
         /// </summary>
-        private bool IsReaderinDFUMode()
+        private bool IsReaderInDFUMode()
         {
             bool readerInDFUMode;
 
@@ -485,11 +485,11 @@ namespace Firmware
             byte[] getAuthStep2 = { 0xff, 0x20, 0x00, 0x00, 0x10 };
 
             // reader should send back the challenge encrypted with the AES key, and 9000;
-            byte[] replyFromAuthenitcation = SendEscapeCommand(FirmwareUpdateStep.FWUpdateAuthenticate, getAuthStep2, _authOKString);
+            byte[] replyFromAuthentication = SendEscapeCommand(FirmwareUpdateStep.FWUpdateAuthenticate, getAuthStep2, _authOKString);
 
             // A null reply means the transport failed or the reply did not match _authOKString.
             // Either way it counts as a failure.
-            if (replyFromAuthenitcation != null)
+            if (replyFromAuthentication != null)
             {
                 // work out the hex string we should receive back from the device
                 // we should receive the random data, encrypted with the AES key, and 9000;
@@ -503,7 +503,7 @@ namespace Firmware
                 encryptedRandom = Helper.CombineByteArrays(encryptedRandom, trailer);
 
                 // now compare the opinion with reality
-                allOk = Helper.ByteArraysEqual(replyFromAuthenitcation, encryptedRandom, encryptedRandom.Length);
+                allOk = Helper.ByteArraysEqual(replyFromAuthentication, encryptedRandom, encryptedRandom.Length);
             }
 
             if (!allOk)
