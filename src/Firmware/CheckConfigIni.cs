@@ -35,23 +35,23 @@ namespace Firmware
 
         private void parseIniContents()
         {
-            foreach (string[] t in this.IniLines)
+            foreach (string[] iniLine in this.IniLines)
             {
                 // Key match ignores case; lines with any other key are skipped.
-                if (t[0].Equals(_commandKey, StringComparison.OrdinalIgnoreCase))
+                if (iniLine[0].Equals(_commandKey, StringComparison.OrdinalIgnoreCase))
                 {
-                    if (t.Length >= 3)
+                    if (iniLine.Length >= 3)
                     {
-                        string strCommand = Helper.RemoveWhiteSpace(t[1]);
-                        string strResponse = Helper.RemoveWhiteSpace(t[2]);
+                        string strCommand = Helper.RemoveWhiteSpace(iniLine[1]);
+                        string strResponse = Helper.RemoveWhiteSpace(iniLine[2]);
                         byte[] byCommand = Helper.HexStringToByteArray(strCommand);
                         if ((byCommand != null) && Helper.IsValidHexString(strResponse, true))
                         {
                             // Only exactly four fields pass the fourth on. Three fields, or five
                             // or more, use the two-argument form.
-                            if (t.Length == 4)
+                            if (iniLine.Length == 4)
                             {
-                                _commandList.Add(new IniCommand(byCommand, strResponse, t[3]));
+                                _commandList.Add(new IniCommand(byCommand, strResponse, iniLine[3]));
                             }
                             else
                             {

@@ -40,20 +40,20 @@ namespace Firmware
 
         private void parseIniContents()
         {
-            foreach (string[] t in this.IniLines)
+            foreach (string[] iniLine in this.IniLines)
             {
                 // "rdn" and "name" both set the reader name. Only one such line is allowed across
                 // both keys.
-                if (t[0].Equals(_readerNameKeyCIR315, StringComparison.OrdinalIgnoreCase) ||
-                    t[0].Equals(_readerNameKeyOthers, StringComparison.OrdinalIgnoreCase))
+                if (iniLine[0].Equals(_readerNameKeyCIR315, StringComparison.OrdinalIgnoreCase) ||
+                    iniLine[0].Equals(_readerNameKeyOthers, StringComparison.OrdinalIgnoreCase))
                 {
                     // A second name line makes the file invalid. If the first name reduced to
                     // empty, for example " ICC", a later one is still accepted.
                     if (string.IsNullOrEmpty(_readerName))
                     {
-                        if (t.Length >= 2)
+                        if (iniLine.Length >= 2)
                         {
-                            GetReaderName(t[1]);
+                            GetReaderName(iniLine[1]);
                         }
                         else
                         {
@@ -67,20 +67,20 @@ namespace Firmware
                         break;
                     }
                 }
-                else if (t[0].Equals(_commandKey, StringComparison.OrdinalIgnoreCase))
+                else if (iniLine[0].Equals(_commandKey, StringComparison.OrdinalIgnoreCase))
                 {
                     // Same rules as in cs.ini: command hex, response hex and an optional fourth
                     // field used only when there are exactly four fields.
-                    if (t.Length >= 3)
+                    if (iniLine.Length >= 3)
                     {
-                        string strCommand = Helper.RemoveWhiteSpace(t[1]);
-                        string strResponse = Helper.RemoveWhiteSpace(t[2]);
+                        string strCommand = Helper.RemoveWhiteSpace(iniLine[1]);
+                        string strResponse = Helper.RemoveWhiteSpace(iniLine[2]);
                         byte[] byCommand = Helper.HexStringToByteArray(strCommand);
                         if ((byCommand != null) && Helper.IsValidHexString(strResponse, true))
                         {
-                            if (t.Length == 4)
+                            if (iniLine.Length == 4)
                             {
-                                _commandList.Add(new IniCommand(byCommand, strResponse, t[3]));
+                                _commandList.Add(new IniCommand(byCommand, strResponse, iniLine[3]));
                             }
                             else
                             {

@@ -83,11 +83,11 @@ namespace Firmware
             // Lines without a leading colon are skipped and still count as valid.
             if (line.StartsWith(firstCharacter))
             {
-                byte[] byOne = Helper.HexStringToByteArray(line.Substring(1));
-                ok = (byOne != null);
+                byte[] byLine = Helper.HexStringToByteArray(line.Substring(1));
+                ok = (byLine != null);
                 if (ok)
                 {
-                    _firmwareLines.Add(byOne);
+                    _firmwareLines.Add(byLine);
                 }
             }
             return ok;

@@ -138,14 +138,14 @@ namespace Firmware
 
             // '#' here is the field separator, so a line needs at least two non-empty fields. For
             // example, "FF00#9000" gives two fields, but "FF00#" is rejected and ends parsing.
-            string commentChar = "#";
+            string fieldSeparator = "#";
 
-            // ignore any lines that do not contain a comment
-            if (line.Contains(commentChar))
+            // ignore any lines that do not contain a separator
+            if (line.Contains(fieldSeparator))
             {
-                char[] commentCharChars = commentChar.ToCharArray();
+                char[] fieldSeparatorChars = fieldSeparator.ToCharArray();
 
-                string[] components = line.Split(commentCharChars, System.StringSplitOptions.RemoveEmptyEntries);
+                string[] components = line.Split(fieldSeparatorChars, System.StringSplitOptions.RemoveEmptyEntries);
                 lineOK = (components.Length > 1);
 
                 if (lineOK)

@@ -51,19 +51,19 @@ namespace Utilities
         {
             if (_output != null)
             {
-                int textLength = 0;
+                int numberOfLines = 0;
                 int firstCharIndex = 0;
                 int lineLength = 0;
 
                 // Should return the number of lines in the text box starting at 1.
-                textLength = ControlHelper.GetNumberOfLines(_output);
+                numberOfLines = ControlHelper.GetNumberOfLines(_output);
                 // With no lines the selection starts at 0 with length 0, so the new text is
                 // inserted at the start.
-                if (textLength > 0)
+                if (numberOfLines > 0)
                 {
                     // Line indexes are zero based, so the last line is count minus one.
-                    firstCharIndex = ControlHelper.GetFirstCharIndexFromLine(_output, textLength - 1);
-                    lineLength = ControlHelper.GetLineLength(_output, textLength - 1);
+                    firstCharIndex = ControlHelper.GetFirstCharIndexFromLine(_output, numberOfLines - 1);
+                    lineLength = ControlHelper.GetLineLength(_output, numberOfLines - 1);
                 }
 
                 ControlHelper.SelectText(_output, firstCharIndex, lineLength);
