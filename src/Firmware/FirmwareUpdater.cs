@@ -898,7 +898,7 @@ namespace Firmware
 
             float currentCommand;
             // The counts are floats so the percentage division is not integer division.
-            float nrCommands = (float)firmwareLines.Count;
+            float nrCommands = firmwareLines.Count;
 
             // An empty hex file is reported as a corrupt package, and result stays false.
             if (nrCommands == 0)
@@ -960,7 +960,7 @@ namespace Firmware
         {
             bool result = false;
             float currentCommand;
-            float nrCommands = (float)commands.Count;
+            float nrCommands = commands.Count;
 
             if (nrCommands == 0)
             {

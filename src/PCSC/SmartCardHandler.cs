@@ -34,7 +34,7 @@ namespace PCSC
             ClearLastError();
 
             int nRetCode = WinSCardCommandHelper.EstablishContext(scope);
-            if (nRetCode != 0)
+            if (nRetCode != WinSCardDefines.SCARD_S_SUCCESS)
             {
                 SetLastSmartCardError(nRetCode);
             }
@@ -50,7 +50,7 @@ namespace PCSC
             ClearLastError();
 
             int nRetCode = WinSCardCommandHelper.ReleaseContext();
-            if (nRetCode != 0)
+            if (nRetCode != WinSCardDefines.SCARD_S_SUCCESS)
             {
                 SetLastSmartCardError(nRetCode);
             }
@@ -110,7 +110,7 @@ namespace PCSC
             // fills the buffer.
             uint readerSize = 0;
             int nRetCode = WinSCardCommandHelper.ListReaders(_msNull, _msNull, ref readerSize);
-            if (nRetCode != 0)
+            if (nRetCode != WinSCardDefines.SCARD_S_SUCCESS)
             {
                 SetLastSmartCardError(nRetCode);
             }
@@ -120,7 +120,7 @@ namespace PCSC
                 readerList = new byte[readerSize];
                 nRetCode = WinSCardCommandHelper.ListReaders(_msNull, readerList, ref readerSize);
 
-                if (nRetCode != 0)
+                if (nRetCode != WinSCardDefines.SCARD_S_SUCCESS)
                 {
                     SetLastSmartCardError(nRetCode);
                 }
@@ -226,7 +226,7 @@ namespace PCSC
 
             // Send escape command to smartcard driver
             int nRetCode = WinSCardCommandHelper.SendEscapeCommand(command, recvBuff, out bytesReturned);
-            if (nRetCode == 0)
+            if (nRetCode == WinSCardDefines.SCARD_S_SUCCESS)
             {
                 if (bytesReturned > 0)
                 {
@@ -368,7 +368,7 @@ namespace PCSC
                     protocol = (WinSCardDefines.SCARD_PROTOCOL_T0 | WinSCardDefines.SCARD_PROTOCOL_T1);
                 }
                 int nRetCode = WinSCardCommandHelper.Connect(readerName, shareMode, protocol);
-                if (nRetCode != 0)
+                if (nRetCode != WinSCardDefines.SCARD_S_SUCCESS)
                 {
                     SetLastSmartCardError(nRetCode);
                 }

@@ -64,7 +64,7 @@ namespace PCSC
         //
         public static int ReleaseContext()
         {
-            int returnCode = 0;
+            int returnCode = WinSCardDefines.SCARD_S_SUCCESS;
 
             // Release the context if one was established
             if (ContextEstablished)
@@ -91,7 +91,7 @@ namespace PCSC
             {
                 // Establish a new context for the next time round
                 nRetCode = EstablishContext(_scope);
-                if (nRetCode == 0)
+                if (nRetCode == WinSCardDefines.SCARD_S_SUCCESS)
                 {
                     nRetCode = WinSCardHelper.SCardListReaders(_context, groups, readers, ref readerSize);
                 }
@@ -117,7 +117,7 @@ namespace PCSC
             {
                 // Establish a new context for the next time round
                 nRetCode = EstablishContext(_scope);
-                if (nRetCode == 0)
+                if (nRetCode == WinSCardDefines.SCARD_S_SUCCESS)
                 {
                     nRetCode = WinSCardHelper.SCardConnect(_context,
                                                            readerName,
@@ -136,7 +136,7 @@ namespace PCSC
         //
         public static int Disconnect(int disposition)
         {
-            int nRetCode = 0;
+            int nRetCode = WinSCardDefines.SCARD_S_SUCCESS;
 
             if (_cardHandle != IntPtr.Zero)
             {
