@@ -63,7 +63,7 @@ namespace Utilities
                 if (_fileHelper.CreateDirectory(_logFilePathName) == FileHelper.FileStatus.StatusOK)
                 {
                     _logFilePathName =
-                        System.IO.Path.Combine(_logFilePathName, "CircleReaderFirmwareTool_" + now.ToString("ddMMMyyyy_HHHmmss") + ".log");
+                        System.IO.Path.Combine(_logFilePathName, "CircleReaderFirmwareTool_" + now.ToString("ddMMMyyyy_HHmmss") + ".log");
                     _fileHelper.SetPathFileName(_logFilePathName);
                 }
             }
